@@ -102,12 +102,12 @@ namespace pd_gui
           send_buf[3] = (byte)(addr & 0xff);  //要写的其实地址低字节		
           send_buf[4] = (byte)(value >> 8);    //写值高字节每个地址占2个字节，这两个字节代表1个寄存器的值，对应MODBUS标准协议的7~10字节
           send_buf[5] = (byte)(value & 0xff);     //写值低字节                                                                                                                         
-          UInt16 test = CRC.CRC16_M(send_buf, 6);
+          UInt16 crc = CRC.CRC16_M(send_buf, 6);
           
           // The CRC's high byte goes first here and its low byte second, so the frame's byte order
           // depends on how CRC16_M packs its result.
-          send_buf[6] = (byte)(test >> 8);       // 对应MODBUS标准协议的11~12字节
-          send_buf[7] = (byte)(test & 0xff);  //modbus要求先发送低字节，后发送高字节
+          send_buf[6] = (byte)(crc >> 8);       // 对应MODBUS标准协议的11~12字节
+          send_buf[7] = (byte)(crc & 0xff);  //modbus要求先发送低字节，后发送高字节
 
           // Clears stale input so the following read only sees the reply to this request.
           serialPort.DiscardInBuffer();   //清空接受缓存区
@@ -141,9 +141,9 @@ namespace pd_gui
               send_buf[7 + 2 * i + 1] = (byte)(value[i] & 0xff);   //设置的参数值低字节
           }
 
-          UInt16 test = CRC.CRC16_M(send_buf, (ushort)(7 + count * 2)); //求modbus crc校验码                                                                                                             
-          send_buf[7 + count * 2] = (byte)(test >> 8);       // 对应MODBUS标准协议的11~12字节
-          send_buf[7 + count * 2 + 1] = (byte)(test & 0xff);  //modbus要求先发送低字节，后发送高字节
+          UInt16 crc = CRC.CRC16_M(send_buf, (ushort)(7 + count * 2)); //求modbus crc校验码                                                                                                             
+          send_buf[7 + count * 2] = (byte)(crc >> 8);       // 对应MODBUS标准协议的11~12字节
+          send_buf[7 + count * 2 + 1] = (byte)(crc & 0xff);  //modbus要求先发送低字节，后发送高字节
 
           serialPort.DiscardInBuffer();   //清空接受缓存区
 
@@ -168,10 +168,10 @@ namespace pd_gui
           send_buf[4] = (byte)(lens >> 8);    //读长度高字节
           send_buf[5] = (byte)(lens & 0xff);     //读长度低字节                                                                                                                        
 
-          UInt16 test = CRC.CRC16_M(send_buf, 6);
+          UInt16 crc = CRC.CRC16_M(send_buf, 6);
 
-          send_buf[6] = (byte)(test >> 8);       // 对应MODBUS标准协议的11~12字节
-          send_buf[7] = (byte)(test & 0xff);  //modbus要求先发送低字节，后发送高字节
+          send_buf[6] = (byte)(crc >> 8);       // 对应MODBUS标准协议的11~12字节
+          send_buf[7] = (byte)(crc & 0xff);  //modbus要求先发送低字节，后发送高字节
 
           serialPort.DiscardInBuffer();   //清空接受缓存区
 
