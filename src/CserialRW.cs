@@ -141,7 +141,7 @@ namespace pd_gui
               send_buf[7 + 2 * i + 1] = (byte)(value[i] & 0xff);   //设置的参数值低字节
           }
 
-          UInt16 crc = CRC.CRC16_M(send_buf, (ushort)(7 + count * 2)); //求modbus crc校验码                                                                                                             
+          UInt16 crc = CRC.CRC16_M(send_buf, 7 + count * 2); //求modbus crc校验码                                                                                                             
           send_buf[7 + count * 2] = (byte)(crc >> 8);       // 对应MODBUS标准协议的11~12字节
           send_buf[7 + count * 2 + 1] = (byte)(crc & 0xff);  //modbus要求先发送低字节，后发送高字节
 
