@@ -32,7 +32,6 @@ namespace pd_gui
        {
            int total = 0;
            int tries = 0;
-           int offset = 0;
 
            try
            {
@@ -40,8 +39,7 @@ namespace pd_gui
                // partial chunks are gathered into re_buffer at offset total.
                while (tries++ < 100)
                {
-                   total += serialPort.Read(re_buffer, offset, count - total);
-                   offset = total;
+                   total += serialPort.Read(re_buffer, total, count - total);
                    if (total < count)
                    {
                        Thread.Sleep(10);
