@@ -61,11 +61,11 @@ namespace pd_gui
            // apart from a zero-byte read.
            return 0;
        }
-       public static int write(ref SerialPort serialPort, byte[] re_buffer, int count)
+       public static int write(ref SerialPort serialPort, byte[] send_buf, int count)
        {
            try
            {
-               serialPort.Write(re_buffer, 0, count);
+               serialPort.Write(send_buf, 0, count);
            }
            catch (System.IO.IOException)
            {
